@@ -71,7 +71,11 @@ namespace TelvaVio
                 {
                     if (stream != null)
                     {
-                        logoImage = Image.FromStream(stream);
+                        // Copy into a Bitmap: an image read from a stream needs that stream open while it is drawn
+                        using (Image image = Image.FromStream(stream))
+                        {
+                            logoImage = new Bitmap(image);
+                        }
                     }
                 }
             }
